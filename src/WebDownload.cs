@@ -1,0 +1,26 @@
+using System.Net;
+
+namespace NetAffxLibraryHandler
+{
+    public class WebDownload : WebClient
+    {
+        /// <summary>
+        /// Stored here but not applied to any request in this class.
+        /// </summary>
+        public int Timeout { get; set; }
+
+        /// <summary>
+        /// True if only headers should be retrieved.  Useful for determining
+        /// if a file has been modified or should be downloaded again
+        /// </summary>
+        public bool HeadOnly { get; set; }
+
+        public WebDownload() : base() { }
+
+        /// <summary>
+        /// Allows the timeout to be specified in milliseconds (the default is 100 seconds)
+        /// </summary>
+        /// <param name="timeout"></param>
+        public WebDownload(int timeout) : base() { Timeout = timeout; }
+    }
+}
