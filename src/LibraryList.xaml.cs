@@ -1,8 +1,6 @@
 using System.IO.Compression;
 using System.Windows;
 using System.Windows.Controls;
-using AGATHA;
-using AGATHA.Application;
 using Newtonsoft.Json;
 
 namespace NetAffxLibraryHandler

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using AGATHA_Library;
@@ -22,6 +23,10 @@ namespace NetAffxLibraryHandler {
         /// </summary>
         public NetAffxAuthView() {
             InitializeComponent();
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) {
+            VM.Password = ((PasswordBox)sender).Password;
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e) {

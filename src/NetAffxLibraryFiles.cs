@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using AGATHA_Library;
-using AGATHA_Resources.Properties;
 using Newtonsoft.Json;
 
 namespace NetAffxLibraryHandler

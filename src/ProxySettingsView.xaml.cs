@@ -20,6 +20,11 @@ namespace NetAffxLibraryHandler
             InitializeComponent();
         }
 
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            VM.Password = ((PasswordBox)sender).Password;
+        }
+
         /// <summary>
         /// Only a blank address is rejected, and only while the proxy is on; the port and
         /// credentials are not checked.
