@@ -22,5 +22,13 @@ namespace NetAffxLibraryHandler
         /// </summary>
         /// <param name="timeout"></param>
         public WebDownload(int timeout) : base() { Timeout = timeout; }
+
+        protected override WebRequest GetWebRequest(System.Uri address)
+        {
+            WebRequest request = base.GetWebRequest(address);
+            if (HeadOnly && request.Method == "GET")
+                request.Method = "HEAD";
+            return request;
+        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using NetAffxLibraryHandler;
 using Xunit;
 
@@ -39,6 +41,29 @@ namespace NetAffxLibraryHandler.Tests
             var fileB = Assert.Single(arrays[2].Files);
             Assert.Equal(new object[] { "b.cdf", 20L, 7L, "bb" }, new object[] { fileB.FileName, fileB.ActualSize, fileB.CompressedSize, fileB.FileChecksum });
             Assert.Equal(new DateTime(0), fileB.CreatedDate);
+        }
+    
+        [Fact]
+        public void ApplicationConnectionArraysFetchesTheServersCatalogueAndRefusesAWrongPassword()
+        {
+            using (var host = new TestHost())
+            {
+                var arrays = NetAffxClient.ApplicationConnectionArrays(host.Config, TestHost.User, NetAffxClient.ConvertToSecureString(TestHost.Password));
+
+                Assert.Equal(new[] { "Analysis Thresholds", "DemoA", "DemoB" }, arrays.Select(a => a.ArrayName));
+                Assert.Equal("thresholds_defaults.xml", Assert.Single(arrays[0].Files).FileName);
+                Assert.Equal(new[] { "DemoA.r1.annot.csv", "DemoA.r1.axiomgt1.xml" }, arrays[1].Files.Select(f => f.FileName));
+                foreach (var file in arrays[1].Files)
+                {
+                    var content = File.ReadAllBytes(Path.Combine(TestHost.Sample, "DemoA.r1", file.FileName));
+                    Assert.Equal(ArrayTypeInteragator.GetMd5Hash(MD5.Create().ComputeHash(content)), file.FileChecksum);
+                    Assert.Equal(content.LongLength, file.ActualSize);
+                    Assert.Equal("zip", file.CompressedType);
+                }
+
+                var error = Assert.Throws<Exception>(() => NetAffxClient.ApplicationConnectionArrays(host.Config, TestHost.User, NetAffxClient.ConvertToSecureString("wrong")));
+                Assert.Equal(NetAffxConstants.ConnectionErrorMsg, error.Message);
+            }
         }
     }
 }
