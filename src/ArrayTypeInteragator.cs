@@ -285,7 +285,7 @@ namespace NetAffxLibraryHandler
         public static void Apt1ToApt2Conversion(IConfigurationService configService, ILoggingService logService)
         {
             var files = Directory.GetFiles(configService.LibraryPath, "*.axiomgt1.xml", SearchOption.AllDirectories).ToList();
-            files.AddRange(Directory.GetFiles(configService.LibraryPath, "*SS1.xml ", SearchOption.AllDirectories));
+            files.AddRange(Directory.GetFiles(configService.LibraryPath, "*SS1.xml", SearchOption.AllDirectories));
 
             // ChangeExtension replaces only the last extension, e.g. "a.axiomgt1.xml" becomes
             // "a.axiomgt1.apt2.xml"; a file is converted only when that sibling does not exist

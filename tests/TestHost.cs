@@ -36,6 +36,20 @@ namespace NetAffxLibraryHandler.Tests
             Config = new ConfigurationService(Path.Combine(Folder, "settings.txt"));
         }
 
+        public NetAffxArrayCollection FetchCatalogue()
+        {
+            return NetAffxClient.ApplicationConnectionArrays(Config, User, NetAffxClient.ConvertToSecureString(Password));
+        }
+
+        /// <summary>Copies a folder of the sample into the library folder under the name given.</summary>
+        public string CopyToLibrary(string sampleFolder, string libraryFolder)
+        {
+            var target = Directory.CreateDirectory(Path.Combine(Config.LibraryPath, libraryFolder)).FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(Sample, sampleFolder)))
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            return target;
+        }
+
         public static int ClosedPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
