@@ -140,7 +140,7 @@ namespace NetAffxLibraryHandler {
             }
             set {
                 this._netaffxList = value;
-                this.OnPropertyChanged("NetAffxList");
+                this.OnPropertyChanged("NetaffxList");
             }
         }
 
