@@ -19,8 +19,8 @@ namespace AGATHA_Library
         public ConfigurationService(string settingsFile)
         {
             _file = Path.GetFullPath(settingsFile);
-            foreach (var line in File.ReadAllLines(_file).Where(l => !l.StartsWith("#") && l.Contains("=")))
-                _settings[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+            foreach (var pair in File.ReadAllLines(_file).Where(l => !l.StartsWith("#")).Select(l => l.Split(new[] { '=' }, 2)).Where(p => p.Length == 2))
+                _settings[pair[0].Trim()] = pair[1].Trim();
         }
 
         public string LibraryPath => Folder("library.folder", "library");
