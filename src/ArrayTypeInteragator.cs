@@ -67,11 +67,14 @@ namespace NetAffxLibraryHandler
                     {
                         //Only check local files and AGATHA-library files on this machine
                         var path = _configurationService.GetDefaultThresholdConfigsDir(); 
+                        array.UpdatableFiles.Clear();
+                        array.Comment = null;
                         // Becomes true only when one of its files is missing.
                         array.ForceCheck = false; //set to true if only the master config file need update
                         
                         foreach (var file in array.Files)
                         {
+                            file.RequiresUpdate = false;
                             var fname = Path.Combine(path, file.FileName);
                             if (!File.Exists(fname))
                             {
@@ -115,8 +118,6 @@ namespace NetAffxLibraryHandler
                                             // Everything OK.
                                             continue;
                                         }
-
-                                        array.UpdatableFiles.Add(file.FileName);
                                     }
 
                                     // run a MD5 check
@@ -143,8 +144,11 @@ namespace NetAffxLibraryHandler
                     else //Not Thresholds -- the rest of the arrays:
                     {
                         var pathtest = _libraryService.GetPathByPackage(array.PackageName);
-                        // Cleared on each check so repeated calls do not accumulate file names.
+                        // Cleared on each check so repeated calls do not accumulate file names
+                        // or keep an earlier check's update.
                         array.UpdatableFiles.Clear();
+                        array.Update = false;
+                        array.Comment = null;
                         array.IsLocal = !string.IsNullOrEmpty(pathtest);
 
                         // A same-named entry under a different package marks the array as a
@@ -204,8 +208,6 @@ namespace NetAffxLibraryHandler
                                         // Everything OK.
                                         continue;
                                     }
-
-                                    array.UpdatableFiles.Add(file.FileName);
                                 }
                                 // run a MD5 check
                                 using (var stream = new FileStream(fname, FileMode.Open, FileAccess.Read))
@@ -239,8 +241,9 @@ namespace NetAffxLibraryHandler
             }
             catch (Exception error)
             {
-                // Failures are logged and swallowed; arrays already processed keep their updated
-                // flags.
+                // Failures are logged and left in ErrorMsg; arrays already processed keep their
+                // updated flags.
+                ErrorMsg = error.Message;
                 _loggingService.LogException(error);
             }
             // The view model is returned as passed in, null by default.
@@ -318,16 +321,20 @@ namespace NetAffxLibraryHandler
                 {
                     logService.LogMessage(process.StartInfo.Arguments);
                     process.Start();
-                    // Blocks until the converter exits before the next file starts.
+                    // Both redirected pipes are read to their end, so a full pipe cannot block the
+                    // converter; blocks until it exits before the next file starts.
+                    var errors = process.StandardError.ReadToEndAsync();
+                    process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
+                    errors.Wait();
                 }
                 catch (Exception e)
                 {
-                    // A start failure is written to the console only and the loop moves on to the
-                    // next file.
-                    Console.WriteLine(e);
+                    // A start failure is logged and the loop moves on to the next file.
+                    logService.LogException(e);
                 } 
             }
+            process.Dispose();
         }
 
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AGATHA_Library;
 using AlternateDataStreams;
 using Xunit;
@@ -61,6 +62,13 @@ namespace NetAffxLibraryHandler.Tests
                 Assert.Equal(new[] { "DemoA.r1.annot.csv" }, checker.Arrays[1].UpdatableFiles);
                 Assert.Equal(new[] { true, false }, checker.Arrays[1].Files.Select(f => f.RequiresUpdate));
                 Assert.Equal(new[] { "DemoB.r2.SS1.xml" }, checker.Arrays[2].UpdatableFiles);
+
+                // Checked again once everything is restored, nothing is left to update.
+                File.Copy(Path.Combine(TestHost.Sample, "DemoA.r1", "DemoA.r1.annot.csv"), Path.Combine(demoA, "DemoA.r1.annot.csv"), true);
+                File.Copy(Path.Combine(TestHost.Sample, "DemoB.r2", "DemoB.r2.SS1.xml"), Path.Combine(demoB, "DemoB.r2.SS1.xml"));
+                host.CopyToLibrary("Thresholds_defaults", host.Config.GetDefaultThresholdConfigsDir());
+                checker.CheckArrays();
+                Assert.Empty(checker.Arrays);
             }
         }
 
@@ -71,8 +79,12 @@ namespace NetAffxLibraryHandler.Tests
             {
                 var demoA = host.CopyToLibrary("DemoA.r1", "DemoA.r1");
                 host.CopyToLibrary("DemoB.r2", "DemoB.r1");
-                host.CopyToLibrary("Thresholds_defaults", host.Config.GetDefaultThresholdConfigsDir());
+                var thresholds = host.CopyToLibrary("Thresholds_defaults", host.Config.GetDefaultThresholdConfigsDir());
                 var arrays = host.FetchCatalogue();
+                // A threshold file rewritten after its meta stream, with the content unchanged.
+                var thresholdsEntry = arrays[0];
+                var rewritten = Path.Combine(thresholds, thresholdsEntry.Files[0].FileName);
+                Assert.True(ADSFile.Write(File.GetLastWriteTimeUtc(rewritten).AddHours(-1) + "," + thresholdsEntry.Files[0].FileChecksum, rewritten, "meta"));
                 var changed = Path.Combine(demoA, "DemoA.r1.annot.csv");
                 File.AppendAllText(changed, "DA-0003,1,10700\n");
                 var checksum = arrays.Single(a => a.ArrayName == "DemoA").Files[0].FileChecksum;
@@ -81,6 +93,7 @@ namespace NetAffxLibraryHandler.Tests
 
                 checker.CheckArrays();
 
+                Assert.False(thresholdsEntry.Update);
                 var demoB = Assert.Single(checker.Arrays);
                 Assert.Equal("DemoB", demoB.ArrayName);
                 Assert.True(demoB.Update);
@@ -98,13 +111,14 @@ namespace NetAffxLibraryHandler.Tests
                 var demoB = host.CopyToLibrary("DemoB.r2", "DemoB.r2");
                 File.WriteAllText(Path.Combine(demoA, "Old.axiomgt1.xml"), "<old/>");
                 File.WriteAllText(Path.Combine(demoA, "Old.axiomgt1.apt2.xml"), "<kept/>");
+                File.WriteAllText(Path.Combine(demoB, "Large.axiomgt1.xml"), new string('x', 1 << 20));
 
-                ArrayTypeInteragator.Apt1ToApt2Conversion(host.Config, new LoggingService());
+                Assert.True(Task.Run(() => ArrayTypeInteragator.Apt1ToApt2Conversion(host.Config, new LoggingService())).Wait(60000));
 
                 Assert.Equal(File.ReadAllText(Path.Combine(demoA, "DemoA.r1.axiomgt1.xml")), File.ReadAllText(Path.Combine(demoA, "DemoA.r1.axiomgt1.apt2.xml")));
                 Assert.Equal(File.ReadAllText(Path.Combine(demoB, "DemoB.r2.SS1.xml")), File.ReadAllText(Path.Combine(demoB, "DemoB.r2.SS1.apt2.xml")));
                 Assert.Equal("<kept/>", File.ReadAllText(Path.Combine(demoA, "Old.axiomgt1.apt2.xml")));
-                Assert.Equal(2, File.ReadAllLines(Path.Combine(host.Config.LogDirectory, "apt1-param-convert.log")).Length);
+                Assert.Equal(3, File.ReadAllLines(Path.Combine(host.Config.LogDirectory, "apt1-param-convert.log")).Length);
             }
         }
     }
