@@ -157,7 +157,6 @@ namespace NetAffxLibraryHandler {
             if (_client != null)
             {
                 _client.CancelAsync();
-                _client = null;
             }
 
             Interlocked.Exchange(ref _threads, 0);
@@ -184,7 +183,7 @@ namespace NetAffxLibraryHandler {
             NetworkChange.NetworkAvailabilityChanged += NetworkDisconnectHandler;
             
             WebRequest.DefaultWebProxy = null; //prevent some proxies with settings lookup for crashing out.
-            _client = new WebDownload() { Timeout = configurationService.GetDownloadTimeout(60), Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
+            _client = new WebDownload() { Timeout = configurationService.GetDownloadTimeout(60) * 1000, Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
             _client.DownloadProgressChanged += OnDownloadProgressChanged;
             _client.DownloadFileCompleted += DownloadFileCompleted;
 
@@ -218,6 +217,9 @@ namespace NetAffxLibraryHandler {
         {
             UnsibscribeNetAffxListItemPropertyChanged();
             NetworkChange.NetworkAvailabilityChanged -= NetworkDisconnectHandler;
+            _dialogService.IsCancellingChanged -= OnCancelledChanged;
+            _timer.Stop();
+            _speedTimer.Stop();
             if (_client == null) return;
             _client.Dispose();
             _client = null;
@@ -233,6 +235,7 @@ namespace NetAffxLibraryHandler {
 
             _progressDownloadCount = 0;
             _threads = 0;
+            _total = 0;
             _alreadyDownloaded.Clear();
             var myFiles = from array in NetaffxList
                 where array.Update
@@ -440,7 +443,9 @@ namespace NetAffxLibraryHandler {
             var entry = e.UserState as DownloadInfo;
             var current = Interlocked.Read(ref _progressDownloadCount);
             if (e.Error != null) {
+                Interlocked.Exchange(ref _threads, 0);
                 Interlocked.Exchange(ref _progressDownloadCount, _total);
+                _dialogService.IsCancelling = true;
                 _loggingService.LogException(e.Error);
                 _dialogService.ShowMessage(e.Error.Message, null, DialogButtons.OK, true);
                 PrintStatus(_dialogService, _dialogService.IsCancelling ? "Cancelling Update..." : string.Format("Installed file '{0}'", entry.FileName), current, _total);
@@ -506,8 +511,7 @@ namespace NetAffxLibraryHandler {
                 }
 
                 using (ZipArchive archive = ZipFile.OpenRead(fileInfo.SourceFile)) {
-                    MD5 md5 = MD5.Create();
-
+                    using (MD5 md5 = MD5.Create())
                     foreach (ZipArchiveEntry entry in archive.Entries) {
                         var path = GetEntryPath(targetDirectory, entry.FullName);
                         entry.ExtractToFile(path, true);

@@ -27,7 +27,7 @@ namespace NetAffxLibraryHandler
             try
             {
 
-                using (WebDownload wc = new WebDownload(configService.GetDownloadTimeout(NetAffxConstants.NetAffxDownloadTimeout)))
+                using (WebDownload wc = new WebDownload(configService.GetDownloadTimeout(NetAffxConstants.NetAffxDownloadTimeout) * 1000))
                 {
                     wc.Headers.Add("Content-Type", NetAffxConstants.HeaderResponseType);
 

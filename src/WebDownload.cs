@@ -5,7 +5,7 @@ namespace NetAffxLibraryHandler
     public class WebDownload : WebClient
     {
         /// <summary>
-        /// Stored here but not applied to any request in this class.
+        /// The request timeout in milliseconds; 0 keeps the default.
         /// </summary>
         public int Timeout { get; set; }
 
@@ -26,6 +26,8 @@ namespace NetAffxLibraryHandler
         protected override WebRequest GetWebRequest(System.Uri address)
         {
             WebRequest request = base.GetWebRequest(address);
+            if (Timeout > 0)
+                request.Timeout = Timeout;
             if (HeadOnly && request.Method == "GET")
                 request.Method = "HEAD";
             return request;

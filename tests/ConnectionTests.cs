@@ -1,3 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using AGATHA_Library;
 using Xunit;
 
@@ -17,6 +21,16 @@ namespace NetAffxLibraryHandler.Tests
                 host.Server.Stop();
                 Assert.False(NetAffxClient.CheckForConnection(host.Config, out message));
                 Assert.Equal("Unable to connect to NetAffx.", message);
+
+                // A server that never answers fails within the connection timeout.
+                var silent = new TcpListener(IPAddress.Loopback, 0);
+                silent.Start();
+                host.Config.SetGlobalSetting("connection.timeout", "1000", null);
+                host.Config.SetGlobalSetting("netaffx.url", Regex.Replace(NetAffxConstants.UrlApp, "^https://[^/]+", "http://" + silent.LocalEndpoint), null);
+                var check = Task.Run(() => NetAffxClient.CheckForConnection(host.Config, out message));
+                Assert.True(check.Wait(30000));
+                Assert.False(check.Result);
+                silent.Stop();
             }
         }
 

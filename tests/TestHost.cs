@@ -31,7 +31,8 @@ namespace NetAffxLibraryHandler.Tests
             File.WriteAllLines(Path.Combine(Folder, "settings.txt"), new[]
             {
                 "netaffx.url=" + Regex.Replace(NetAffxConstants.UrlApp, "^https://[^/]+/", Server.Url),
-                "netaffx.host=http://netaffx.test/"
+                "netaffx.host=http://netaffx.test/",
+                "connection.timeout=10000"
             });
             Config = new ConfigurationService(Path.Combine(Folder, "settings.txt"));
         }
