@@ -23,9 +23,9 @@ namespace NetAffxLibraryHandler
         /// </summary>
         public void Sort()
         {
-            List<NetAffxArray> arrs4sort = this.OrderBy(o => o.DisplayName).ToList<NetAffxArray>();
+            List<NetAffxArray> sorted = this.OrderBy(o => o.DisplayName).ToList();
             this.Clear();
-            this.AddRange(arrs4sort);
+            this.AddRange(sorted);
         }
     }
 }

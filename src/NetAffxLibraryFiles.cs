@@ -31,7 +31,7 @@ namespace NetAffxLibraryHandler
 
             // The shared entry is added before any array, so it is always first in the collection,
             // even when no threshold files exist. In that case its Files stays null, not empty.
-            var am = new NetAffxArray
+            var thresholds = new NetAffxArray
             {
                 ArrayName = "Analysis Thresholds",
                 Comment = null,
@@ -42,92 +42,90 @@ namespace NetAffxLibraryHandler
                 Update = true,
                 Version = "0"
             };
-            arrays.Add(am);
+            arrays.Add(thresholds);
 
 
-            var hamLib = new HashSet<string>();
-            foreach (var netAffyName in values.Keys)
+            var thresholdFileNames = new HashSet<string>();
+            foreach (var arrayId in values.Keys)
             {
                 var array = new NetAffxArray
                 {
-                    ArrayName = values[netAffyName].name,
-                    DisplayName = values[netAffyName].display,
-                    PackageName = values[netAffyName].package,
-                    Version = values[netAffyName].version,
+                    ArrayName = values[arrayId].name,
+                    DisplayName = values[arrayId].display,
+                    PackageName = values[arrayId].package,
+                    Version = values[arrayId].version,
                     IsCatelog = true,
                     IsLocal = false,
                     Comment = null,
-                    VersionDate = values[netAffyName].version_date
+                    VersionDate = values[arrayId].version_date
                 };
-                var ourList = array;
-                arrays.Add(ourList);
+                arrays.Add(array);
 
-                ourList.Files = new NetAffxFileCollection();
+                array.Files = new NetAffxFileCollection();
 
                 // Files is read as a list of groups of groups, and each innermost element is one
                 // file object.
-                foreach (var libOrCd in values[netAffyName].files)
+                foreach (var libOrCd in values[arrayId].files)
                 {
                     foreach (var libOrCdEntry in libOrCd)
                     {
-                        foreach (var libOrCd2 in libOrCdEntry)
+                        foreach (var fileData in libOrCdEntry)
                         {
                             // Default threshold files go to the shared entry and never into the
                             // array's own file list, so an array may end up with fewer files than
                             // its JSON names.
-                            if ((string)libOrCd2.type == "Thresholds_defaults")
+                            if ((string)fileData.type == "Thresholds_defaults")
                             {
                                 // A threshold file is keyed by name alone across every array, so
                                 // only the first array that lists a given name contributes it.
                                 // Later arrays drop it entirely and keep no copy in their own
                                 // Files.
-                                if (hamLib.Contains((string)libOrCd2.name)) continue;
+                                if (thresholdFileNames.Contains((string)fileData.name)) continue;
 
-                                hamLib.Add((string)libOrCd2.name);
+                                thresholdFileNames.Add((string)fileData.name);
 
                                 // Files is created on first use, so it stays null until a
                                 // threshold file arrives.
-                                if (am.Files == null)
+                                if (thresholds.Files == null)
                                 {
-                                    am.Files = new NetAffxFileCollection();
+                                    thresholds.Files = new NetAffxFileCollection();
                                 }
 
-                                var currentList = am.Files;
                                 var currFile = new NetAffxFile()
                                         {
-                                            FileType = libOrCd2.type,
-                                            ActualSize = libOrCd2.size_actual,
-                                            CompressedSize = (long)libOrCd2.size_compressed,
-                                            CompressedType = (string)libOrCd2.compression_type,
-                                            UrlPath = (string)libOrCd2.path,
-                                            FileName = (string)libOrCd2.name,
-                                            Description = (string)libOrCd2.description,
-                                            ZipChecksum = (string)libOrCd2.zip_checksum,
-                                            FileChecksum = (string)libOrCd2.file_checksum,
+                                            FileType = fileData.type,
+                                            ActualSize = fileData.size_actual,
+                                            CompressedSize = fileData.size_compressed,
+                                            CompressedType = fileData.compression_type,
+                                            UrlPath = fileData.path,
+                                            FileName = fileData.name,
+                                            Description = fileData.description,
+                                            ZipChecksum = fileData.zip_checksum,
+                                            FileChecksum = fileData.file_checksum,
                                             Comment = null,
-                                            CreatedDate = ParseDateTime((string)libOrCd2.date)
+                                            CreatedDate = ParseDateTime((string)fileData.date)
                                         };
 
-                                currentList.Add(currFile);
+                                thresholds.Files.Add(currFile);
                             }
                             else
                             {
                                 var tempFile = new NetAffxFile
                                                    {
-                                                       FileType = libOrCd2.type,
-                                                       ActualSize = libOrCd2.size_actual,
-                                                       CompressedSize = libOrCd2.size_compressed,
-                                                       CompressedType = libOrCd2.compression_type,
-                                                       UrlPath = libOrCd2.path,
-                                                       FileName = libOrCd2.name,
-                                                       Description = libOrCd2.description,
-                                                       ZipChecksum = libOrCd2.zip_checksum,
-                                                       FileChecksum = libOrCd2.file_checksum,
+                                                       FileType = fileData.type,
+                                                       ActualSize = fileData.size_actual,
+                                                       CompressedSize = fileData.size_compressed,
+                                                       CompressedType = fileData.compression_type,
+                                                       UrlPath = fileData.path,
+                                                       FileName = fileData.name,
+                                                       Description = fileData.description,
+                                                       ZipChecksum = fileData.zip_checksum,
+                                                       FileChecksum = fileData.file_checksum,
                                                        Comment = null,
-                                                       CreatedDate = ParseDateTime((string)libOrCd2.date)
+                                                       CreatedDate = ParseDateTime((string)fileData.date)
                                                    };
 
-                                ourList.Files.Add(tempFile);
+                                array.Files.Add(tempFile);
                             }
                         }
                     }
