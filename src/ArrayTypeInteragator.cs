@@ -48,15 +48,14 @@ namespace NetAffxLibraryHandler
                 ErrorMsg = null;
                 var inc = 0;
 
-                var list = _libraryService.GetArrayTypes().ToList();
-                _count = list.Count;
+                _count = _libraryService.GetArrayTypes().Count();
 
                 // This count is the progress denominator, one step per array.
                 _count = Arrays.Count;
 
                 // Grouped by array name so entries sharing this array's name but listing another
                 // package can be found.
-                var knownMismatch = _libraryService.GetArrayTypes().GroupBy(a => a.ArrayTypeName);
+                var localArrayTypesByName = _libraryService.GetArrayTypes().GroupBy(a => a.ArrayTypeName);
 
                 //check if affy library arrays are present
                 foreach (var array in Arrays)
@@ -143,21 +142,21 @@ namespace NetAffxLibraryHandler
                     }
                     else //Not Thresholds -- the rest of the arrays:
                     {
-                        var pathtest = _libraryService.GetPathByPackage(array.PackageName);
+                        var path = _libraryService.GetPathByPackage(array.PackageName);
                         // Cleared on each check so repeated calls do not accumulate file names
                         // or keep an earlier check's update.
                         array.UpdatableFiles.Clear();
                         array.Update = false;
                         array.Comment = null;
-                        array.IsLocal = !string.IsNullOrEmpty(pathtest);
+                        array.IsLocal = !string.IsNullOrEmpty(path);
 
                         // A same-named entry under a different package marks the array as a
                         // non-local update only when this package has no local path.
-                        foreach (var unfiltered in knownMismatch.Where(a => a.Key.Equals(array.ArrayName)))
+                        foreach (var unfiltered in localArrayTypesByName.Where(a => a.Key.Equals(array.ArrayName)))
                             foreach (var item in unfiltered.Where(item => !item.PackageName.Equals(array.PackageName, StringComparison.OrdinalIgnoreCase)))
                             {
                                 //package name mismatch!
-                                if (string.IsNullOrEmpty(pathtest))
+                                if (string.IsNullOrEmpty(path))
                                 {
                                     array.Update = true;
                                     array.Comment = "Update available...";
@@ -172,7 +171,6 @@ namespace NetAffxLibraryHandler
                             OnProgressUpdated(inc++);
                             continue;
                         }
-                        var path = pathtest;
                         using (var md5 = MD5.Create())
                         {
                             foreach (var file in array.Files)
@@ -278,7 +276,7 @@ namespace NetAffxLibraryHandler
         {
             // The progress fraction is computed in double, e.g. inc 3 with _count 12 gives 0.25;
             // the first report is 0. A zero count yields NaN or Infinity, not an exception.
-            ProgressUpdated?.Invoke((double) inc/(double) _count);
+            ProgressUpdated?.Invoke((double) inc/_count);
         }
 
         public delegate void ProgressUpdatedHandler(double percentage);
