@@ -168,7 +168,7 @@ namespace NetAffxLibraryHandler {
         /// Initializes a new instance of the LibraryListVM class.
         /// </summary>
         public LibraryListVM(IConfigurationService configurationService, IDialogService dialogService, ILoggingService logService, ILibraryService libService) {
-            MaxTimerDuration = configurationService.GetDownloadTimeout(60);
+            MaxTimerDuration = configurationService.GetDownloadTimeout(NetAffxConstants.NetAffxDownloadTimeout);
             _dialogService = dialogService;
             _configurationService = configurationService;
             _loggingService = logService;
@@ -183,7 +183,7 @@ namespace NetAffxLibraryHandler {
             NetworkChange.NetworkAvailabilityChanged += NetworkDisconnectHandler;
             
             WebRequest.DefaultWebProxy = null; //prevent some proxies with settings lookup for crashing out.
-            _client = new WebDownload() { Timeout = configurationService.GetDownloadTimeout(60) * 1000, Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
+            _client = new WebDownload() { Timeout = configurationService.GetDownloadTimeout(NetAffxConstants.NetAffxDownloadTimeout) * 1000, Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
             _client.DownloadProgressChanged += OnDownloadProgressChanged;
             _client.DownloadFileCompleted += DownloadFileCompleted;
 
@@ -195,10 +195,10 @@ namespace NetAffxLibraryHandler {
         /// <summary>
         /// Method to handle check all behavior.
         /// </summary>
-        /// <param name="allCheched">True to check all.</param>
-        private void HandleCheckAll(bool allCheched) {
+        /// <param name="allChecked">True to check all.</param>
+        private void HandleCheckAll(bool allChecked) {
             foreach (NetAffxList array in this.NetaffxList) {
-                array.Update = allCheched || array.IsForceDownload;
+                array.Update = allChecked || array.IsForceDownload;
             }
         }
 
@@ -215,7 +215,7 @@ namespace NetAffxLibraryHandler {
         /// </summary>
         public void Dispose()
         {
-            UnsibscribeNetAffxListItemPropertyChanged();
+            UnsubscribeNetAffxListItemPropertyChanged();
             NetworkChange.NetworkAvailabilityChanged -= NetworkDisconnectHandler;
             _dialogService.IsCancellingChanged -= OnCancelledChanged;
             _timer.Stop();
@@ -588,7 +588,7 @@ namespace NetAffxLibraryHandler {
         /// </summary>
         /// <param name="ac">The updated netaffx data to display.</param>
         public void Update(NetAffxArrayCollection ac = null) {
-            UnsibscribeNetAffxListItemPropertyChanged();
+            UnsubscribeNetAffxListItemPropertyChanged();
             ResourcesUtils.ClearObservableCollection(this.NetaffxList);
             string message;
             if (ac != null) {
@@ -621,7 +621,7 @@ namespace NetAffxLibraryHandler {
             }
         }
 
-        private void UnsibscribeNetAffxListItemPropertyChanged()
+        private void UnsubscribeNetAffxListItemPropertyChanged()
         {
             foreach (var netAffxList in NetaffxList)
             {
