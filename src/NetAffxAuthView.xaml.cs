@@ -58,7 +58,7 @@ namespace NetAffxLibraryHandler {
                 return false;
             }
             catch (Exception) {
-                error = string.Format("Netaffx authentication failed.\n\nPlease verify your user name and password.");
+                error = "Netaffx authentication failed.\n\nPlease verify your user name and password.";
                 return false;
             }
         }

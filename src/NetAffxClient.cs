@@ -33,7 +33,7 @@ namespace NetAffxLibraryHandler
 
                     string resource = configService.GetNetAffxUrl(NetAffxConstants.UrlApp).Replace("amp;", "&");
                     resource = String.Format(resource, Uri.EscapeDataString(userName ?? string.Empty),
-                        Uri.EscapeDataString(ConvertToUNSecureString(userPwd) ?? string.Empty));
+                        Uri.EscapeDataString(ConvertToUnsecureString(userPwd) ?? string.Empty));
 
                     string json = wc.DownloadString(resource);
                     return NetAffxLibraryFiles.InitializeArrays(json);
@@ -46,7 +46,7 @@ namespace NetAffxLibraryHandler
             }
         }
 
-        private static string ConvertToUNSecureString(SecureString secstrPassword)
+        private static string ConvertToUnsecureString(SecureString secstrPassword)
         {
             IntPtr unmanagedString = IntPtr.Zero;
             try
