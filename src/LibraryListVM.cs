@@ -183,7 +183,7 @@ namespace NetAffxLibraryHandler {
             NetworkChange.NetworkAvailabilityChanged += NetworkDisconnectHandler;
             
             WebRequest.DefaultWebProxy = null; //prevent some proxies with settings lookup for crashing out.
-            _client = new WebDownload() { Timeout = configurationService.GetDownloadTimeout(NetAffxConstants.NetAffxDownloadTimeout) * 1000, Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
+            _client = new WebDownload() { Timeout = MaxTimerDuration * 1000, Proxy = NetAffxClient.GetProxyInformation(_configurationService, _dialogService)};
             _client.DownloadProgressChanged += OnDownloadProgressChanged;
             _client.DownloadFileCompleted += DownloadFileCompleted;
 
